@@ -103,7 +103,7 @@ namespace MyFirstMod
             int id = player.playerID * 100000 + wolfCounter; // unique per wolf
             Vector2 pos = transform.position + new Vector3(-2.5f, 1.1f, 0f);
 
-            WolfNet.SendSpawn(player, id, pos);
+            WolfNet.SummonDog(player, id, pos);
         }
     }
 }

@@ -60,11 +60,11 @@ namespace MyFirstMod
         }
 
         /// <summary>Helper for the stat lines.</summary>
-        public static CardInfoStat Stat(bool positive, string name, string amount)
+        public static CardInfoStat Stat(bool isPositive, string name, string amount)
         {
             return new CardInfoStat
             {
-                positive = positive,
+                positive = isPositive,
                 stat = name,
                 amount = amount,
                 simepleAmount = CardInfoStat.SimpleAmount.notAssigned

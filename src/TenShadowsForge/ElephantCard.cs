@@ -1,4 +1,3 @@
-using ModdingUtils.RoundsEffects;
 using UnboundLib.Cards;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using RarityLib.Utils;
-using ModdingUtils.RoundsEffects;
 using UnboundLib.Cards;
 using UnityEngine;
 

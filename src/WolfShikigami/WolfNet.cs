@@ -249,7 +249,7 @@ namespace MyFirstMod
         }
 
         // owner -> others. unreliable, since position is streamed continuously.
-        public static void SendState(ShadowMinion shadow, bool flip, float hpRatio, bool flagA, bool flagB)
+        public static void SendState(ShadowMinion shadow, bool flip, float hpRatio, bool flagA = false, bool flagB = false)
         {
             Vector3 p = shadow.transform.position;
             NetworkingManager.RPC_Others_Unreliable(typeof(WolfNet), nameof(RPCA_WolfState),
@@ -291,6 +291,8 @@ namespace MyFirstMod
             GameObject go = WolfFactory.Create(owner, wolfId, new Vector3(x, y, 0f), variant);
             var caster = owner.GetComponent<ShadowCaster>();
             if (caster != null) caster.Track(go);                   // caster state is per-player
+            var summoner = owner.GetComponent<WolfSummoner>();
+            if (summoner != null) summoner.Track(go);
         }
 
 

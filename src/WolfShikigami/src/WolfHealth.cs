@@ -136,7 +136,7 @@ namespace MyFirstMod
         }
 
         // Every machine mirrors the reported value so the bar can display it.
-        public void SetFromNetwork(float ratio, bool isRetreating)
+        public void SetFromNetwork(float ratio, bool isRetreating = false)
         {
             health = ratio * maxHealth;
             retreating = isRetreating;
