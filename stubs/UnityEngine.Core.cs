@@ -230,12 +230,14 @@ namespace UnityEngine
         private static readonly List<Coroutine> coroutines = new List<Coroutine>();
         private static readonly List<Object> pending = new List<Object>();
         private static readonly Dictionary<(Type, string), MethodInfo> callbacks = new Dictionary<(Type, string), MethodInfo>();
+        private static double clock;
 
         public static void Frame(float dt)
         {
             Time.frameCount++;
             Time.deltaTime = dt;
-            Time.time += dt;
+            clock += dt;
+            Time.time = (float)clock;
             Broadcast("FixedUpdate");
             Broadcast("Update");
             foreach (var coroutine in coroutines.ToArray())

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using HarmonyLib;
 using MyFirstMod;
 using UnboundLib.Cards;
 using UnboundLib.GameModes;
@@ -43,7 +46,12 @@ namespace TenShadows.Tests
             Console.SetOut(log);
         }
 
-        public void Dispose() => Console.SetOut(Console0);
+        // A script that threw during the test fails it, though the frames went on as in Unity.
+        public void Dispose()
+        {
+            Console.SetOut(Console0);
+            Assert.DoesNotContain("Exception in ", Log);
+        }
 
         protected string Log => log.ToString();
 
@@ -55,5 +63,34 @@ namespace TenShadows.Tests
         protected static void Pick(Player player, string title) => Card(title).GetComponent<ApplyCardStats>().Pick(player);
 
         protected static void Run(float seconds) => Engine.Run(seconds);
+
+        /// <summary>Holds J, turns to the page with K, aims at the index-th of count items, releases J.</summary>
+        protected static void Choose(int page, int index, int count)
+        {
+            Input.SetKey(KeyCode.J, true);
+            Engine.Frame(0.02f);
+            for (int i = 0; i < page; i++)
+            {
+                Input.SetKey(KeyCode.K, true);
+                Engine.Frame(0.02f);
+                Input.SetKey(KeyCode.K, false);
+            }
+            float angle = (90f - index * 360f / count) * Mathf.Deg2Rad;
+            Input.mousePosition = new Vector3(Screen.width / 2f + Mathf.Cos(angle) * 300f, Screen.height / 2f + Mathf.Sin(angle) * 300f);
+            Engine.Frame(0.02f);
+            Input.SetKey(KeyCode.J, false);
+            Engine.Frame(0.02f);
+        }
+
+        protected static List<T> Out<T>() where T : ShadowMinion => WolfNet.Wolves.Values.OfType<T>().ToList();
+
+        protected static Transform[] Named(string name) =>
+            UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == name).ToArray();
+
+        private static readonly AccessTools.FieldRef<PlayerVelocity, Vector2> Velocity =
+            AccessTools.FieldRefAccess<PlayerVelocity, Vector2>("velocity");
+
+        /// <summary>The host's part: the player comes to rest (the stand-in has no drag).</summary>
+        protected static void Stop(Player player) => Velocity(player.data.playerVel) = Vector2.zero;
     }
 }
