@@ -64,12 +64,12 @@ namespace TenShadows.Tests
 
         protected static void Run(float seconds) => Engine.Run(seconds);
 
-        /// <summary>Holds J, turns to the page with K, aims at the index-th of count items, releases J.</summary>
-        protected static void Choose(int page, int index, int count)
+        /// <summary>Holds J, turns the page with K `turns` times, aims at the index-th of count items, releases J.</summary>
+        protected static void Choose(int turns, int index, int count)
         {
             Input.SetKey(KeyCode.J, true);
             Engine.Frame(0.02f);
-            for (int i = 0; i < page; i++)
+            for (int i = 0; i < turns; i++)
             {
                 Input.SetKey(KeyCode.K, true);
                 Engine.Frame(0.02f);
