@@ -26,8 +26,9 @@ namespace UnityEngine
             if (target is Component c) c.gameObject.keptOnLoad = true;
         }
 
+        /// <summary>Those on active objects, as in Unity.</summary>
         public static T[] FindObjectsOfType<T>() where T : Object =>
-            Engine.objects.SelectMany(o => o.components).OfType<T>().Where(c => !c.destroyed).ToArray();
+            Engine.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<T>().Where(c => !c.destroyed).ToArray();
 
         // A destroyed object compares equal to null, as in Unity.
         public static bool operator ==(Object a, Object b)
