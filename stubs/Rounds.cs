@@ -199,7 +199,7 @@ public class CharacterStatModifiers : MonoBehaviour
 
 public class BlockTrigger : MonoBehaviour
 {
-    public enum BlockTriggerType { Default, Echo, Empower, ShieldCharge, None }
+    public enum BlockTriggerType { Default }
 }
 
 public class Block : MonoBehaviour

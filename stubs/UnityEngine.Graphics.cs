@@ -3,6 +3,7 @@
 // is drawn. Input is set by the host: keys, mouse position and scroll.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -90,7 +91,7 @@ namespace UnityEngine
     {
         public float orthographicSize = 20f;
 
-        public static Camera main => Object.FindObjectsOfType<Camera>().Length > 0 ? Object.FindObjectsOfType<Camera>()[0] : null;
+        public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault();
 
         /// <summary>An orthographic view centred on the camera, its height 2 x orthographicSize.</summary>
         public Vector3 WorldToScreenPoint(Vector3 position)

@@ -10,13 +10,7 @@ namespace TenShadows.Tests
     {
         private Player megumi;
 
-        private void Learn(params string[] cards)
-        {
-            megumi = Spawn(0, 0f);
-            Pick(megumi, UnlockTenShadowsCard.CardTitle);
-            foreach (var card in cards) Pick(megumi, card);
-            Run(0.1f);
-        }
+        private void Learn(params string[] cards) => megumi = Megumi(cards);
 
         private Renderer GunLook => megumi.data.weaponHandler.gun.GetComponent<Renderer>();
 

@@ -16,10 +16,7 @@ namespace TenShadows.Tests
         [Fact]
         public void HoldingJOpensTheWheelAndReleasingSelectsTheHoveredShadow()
         {
-            var megumi = Spawn(0, 0f);
-            Pick(megumi, UnlockTenShadowsCard.CardTitle);
-            Pick(megumi, NueCard.CardTitle);
-            Run(0.1f);
+            var megumi = Megumi(NueCard.CardTitle);
 
             Input.SetKey(KeyCode.J, true);
             Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f - 300f);
@@ -50,12 +47,9 @@ namespace TenShadows.Tests
         [Fact]
         public void AControllerUsesTheDPadAndTheStick()
         {
-            var megumi = Spawn(0, 0f);
+            var megumi = Megumi(ToadCard.CardTitle);
             var pad = new InputDevice();
             megumi.data.playerActions.Device = pad;
-            Pick(megumi, UnlockTenShadowsCard.CardTitle);
-            Pick(megumi, ToadCard.CardTitle);
-            Run(0.1f);
 
             pad.DPadUp.IsPressed = true;
             megumi.data.playerActions.Aim.Value = Vector2.down;
@@ -78,9 +72,8 @@ namespace TenShadows.Tests
         [Fact]
         public void AParrySummonsTheSelectedShadowBesideThePlayerForItsCost()
         {
-            var megumi = Spawn(0, 3f);
-            Pick(megumi, UnlockTenShadowsCard.CardTitle);
-            Run(0.1f);
+            var megumi = Megumi();
+            megumi.transform.position = new Vector3(3f, 1f);
 
             megumi.data.block.TryBlock();
             var dog = Assert.Single(Out<WolfBehavior>());
@@ -92,9 +85,7 @@ namespace TenShadows.Tests
         [Fact]
         public void ASummonIsRefusedOnCooldownShortOfEnergyOrAtItsMax()
         {
-            var megumi = Spawn(0, 0f);
-            Pick(megumi, UnlockTenShadowsCard.CardTitle);
-            Run(0.1f);
+            var megumi = Megumi();
             var energy = megumi.GetComponent<CursedEnergy>();
 
             megumi.data.block.TryBlock();
@@ -132,9 +123,7 @@ namespace TenShadows.Tests
         [Fact]
         public void EnergyRegeneratesRefillsAfterDeathAndShowsABar()
         {
-            var megumi = Spawn(0, 0f);
-            Pick(megumi, UnlockTenShadowsCard.CardTitle);
-            Run(0.1f);
+            var megumi = Megumi();
             var energy = megumi.GetComponent<CursedEnergy>();
             energy.TrySpend(50f);
             Run(1f);

@@ -12,9 +12,7 @@ namespace TenShadows.Tests
 
         private WolfBehavior SummonDog()
         {
-            megumi = Spawn(0, 0f);
-            Pick(megumi, UnlockTenShadowsCard.CardTitle);
-            Run(0.1f);
+            megumi = Megumi();
             megumi.data.block.TryBlock();
             return Out<WolfBehavior>().Single();
         }
@@ -102,10 +100,7 @@ namespace TenShadows.Tests
         {
             var enemy = Spawn(1, 8f);
             enemy.data.maxHealth = enemy.data.health = 1000f;
-            megumi = Spawn(0, 0f);
-            Pick(megumi, UnlockTenShadowsCard.CardTitle);
-            Pick(megumi, TigerCard.CardTitle);
-            Run(0.1f);
+            megumi = Megumi(TigerCard.CardTitle);
             Choose(0, 1, 2);
             megumi.data.block.TryBlock();
             var tiger = Out<WolfBehavior>().Single();

@@ -58,6 +58,16 @@ namespace TenShadows.Tests
         protected static Player Spawn(int team, float x, float y = 1f, bool local = true) =>
             PlayerManager.instance.Spawn(team, new Vector2(x, y), local);
 
+        /// <summary>Megumi: a player of team 0 at the origin with Unlock Ten Shadows and the given cards.</summary>
+        protected static Player Megumi(params string[] cards)
+        {
+            var megumi = Spawn(0, 0f);
+            Pick(megumi, UnlockTenShadowsCard.CardTitle);
+            foreach (var card in cards) Pick(megumi, card);
+            Run(0.1f);
+            return megumi;
+        }
+
         protected static CardInfo Card(string title) => CustomCard.BuiltCards.Find(c => c.cardName == title);
 
         protected static void Pick(Player player, string title) => Card(title).GetComponent<ApplyCardStats>().Pick(player);

@@ -50,11 +50,9 @@ namespace TenShadows.Tests
         [Fact]
         public void AnEnemysHitLowersAShadowsHealthAndBarAndZeroDestroysIt()
         {
-            var megumi = Spawn(0, 0f);
+            var megumi = Megumi();
             var ally = Spawn(0, -10f);
             var enemy = Spawn(1, 40f);
-            Pick(megumi, UnlockTenShadowsCard.CardTitle);
-            Run(0.1f);
             megumi.data.block.TryBlock();
             var dog = Out<WolfBehavior>().Single();
             var health = dog.GetComponent<WolfHealth>();

@@ -11,12 +11,9 @@ namespace TenShadows.Tests
         private Player megumi;
 
         // Megumi with the Divine Dogs and one more shikigami, selected on the wheel.
-        private void Unlock(string card, float x = 0f, float y = 1f)
+        private void Unlock(string card)
         {
-            megumi = Spawn(0, x, y);
-            Pick(megumi, UnlockTenShadowsCard.CardTitle);
-            Pick(megumi, card);
-            Run(0.1f);
+            megumi = Megumi(card);
             Choose(0, 1, 2);
         }
 
@@ -143,7 +140,8 @@ namespace TenShadows.Tests
         {
             var enemy = Spawn(1, 2f);
             enemy.data.maxHealth = enemy.data.health = 500f;
-            Unlock(ElephantCard.CardTitle, 0f, 40f);
+            Unlock(ElephantCard.CardTitle);
+            megumi.transform.position = new Vector3(0f, 40f);
             megumi.data.block.TryBlock();
             Run(1.5f);
             Assert.Equal(400f, enemy.data.health, 3);
@@ -199,10 +197,7 @@ namespace TenShadows.Tests
         {
             var ally = Spawn(0, -4f);
             ally.data.health = 40f;
-            megumi = Spawn(0, 0f);
-            Pick(megumi, UnlockTenShadowsCard.CardTitle);
-            Pick(megumi, DeerCard.CardTitle);
-            Run(0.1f);
+            megumi = Megumi(DeerCard.CardTitle);
             megumi.data.block.TryBlock();
             var dog = Out<WolfBehavior>().Single();
             Run(1f);

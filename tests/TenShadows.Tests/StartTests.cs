@@ -51,8 +51,7 @@ namespace TenShadows.Tests
         [Fact]
         public void UnlockRaisesStatsAndGivesACasterWithFullEnergy()
         {
-            var megumi = Spawn(0, 0f);
-            Pick(megumi, UnlockTenShadowsCard.CardTitle);
+            var megumi = Megumi();
 
             Assert.Equal(115f, megumi.data.maxHealth, 3);
             Assert.Equal(115f, megumi.data.health, 3);
