@@ -253,12 +253,14 @@ namespace UnityEngine
             for (float t = 0f; t < seconds - 1e-4f; t += dt) Frame(dt);
         }
 
-        /// <summary>Destroys every object not kept with DontDestroyOnLoad, now (a new scene).</summary>
+        /// <summary>Destroys every object not kept with DontDestroyOnLoad (nor under one), now (a new scene).</summary>
         public static void Reset()
         {
-            foreach (var go in objects.Where(o => !o.keptOnLoad)) pending.Add(go);
+            foreach (var go in objects.Where(o => !Kept(o))) pending.Add(go);
             DestroyPending();
         }
+
+        private static bool Kept(GameObject go) => go.keptOnLoad || go.transform.parent != null && Kept(go.transform.parent.gameObject);
 
         internal static void Added(MonoBehaviour behaviour)
         {
