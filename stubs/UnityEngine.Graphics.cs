@@ -20,8 +20,6 @@ namespace UnityEngine
         public int height { get; private set; }
         public FilterMode filterMode { get; set; }
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) => Resize(width, height);
 
         internal void Resize(int w, int h)
@@ -35,7 +33,7 @@ namespace UnityEngine
         {
             get
             {
-                var tex = new Texture2D(4, 4);
+                var tex = new Texture2D(4, 4, TextureFormat.RGBA32, false);
                 for (int i = 0; i < tex.pixels.Length; i++) tex.pixels[i] = Color.white;
                 return tex;
             }
