@@ -64,9 +64,10 @@ namespace MyFirstMod
                 icon.raycastTarget = false;
                 icon.color = tint;
 
+                float cost = caster.CostOf(item), cooldown = caster.CooldownLeft(item);
                 string details = "";
-                if (caster.CostOf(item) > 0f) details += caster.CostOf(item).ToString("F0") + " CE";
-                if (caster.CooldownLeft(item) > 0f) details += "  " + caster.CooldownLeft(item).ToString("F1") + "s";
+                if (cost > 0f) details += cost.ToString("F0") + " CE";
+                if (cooldown > 0f) details += "  " + cooldown.ToString("F1") + "s";
                 if (item.Toggle == null) details += "  " + caster.ActiveCount(item) + "/" + caster.MaxActive(item) + " out";
                 Label(slot, "Label", caster.NameOf(item) + "\n<size=70%>" + details.Trim() + "</size>",
                     new Vector2(0f, -IconSize * 0.9f), 22f).color = tint;
