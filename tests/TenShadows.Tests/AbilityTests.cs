@@ -60,6 +60,16 @@ namespace TenShadows.Tests
         }
 
         [Fact]
+        public void SwitchingStraightToAnotherWeaponStillBringsTheGunBack()
+        {
+            Learn(SwordCard.CardTitle);
+            Choose(1, 0, 1);
+            WeaponWielder.RequestToggle(megumi, "Other Blade");
+            WeaponWielder.RequestToggle(megumi, "Other Blade");
+            Assert.True(GunLook.enabled);
+        }
+
+        [Fact]
         public void TheDomainAmbushesEnemiesInsideAndFavoursItsOwner()
         {
             var enemy = Spawn(1, 5f);

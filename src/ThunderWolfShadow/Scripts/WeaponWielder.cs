@@ -240,7 +240,7 @@ namespace MyFirstMod
             {
                 if (!visible)
                 {
-                    hiddenGun.Clear();
+                    ShowGun(true);
                     var gun = player.data.weaponHandler != null ? player.data.weaponHandler.gun : null;
                     if (gun == null) return;
                     foreach (var r in gun.GetComponentsInChildren<Renderer>(true))
