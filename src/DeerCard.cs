@@ -38,10 +38,10 @@ namespace MyFirstMod
         {
             CardArt.Stat(isPositive: true,
                 name: "Healing",
-                amount: 15f.ToString("F0") + " HP/s"),
-            CardArt.Stat(isPositive: true, name: "Glow radius", amount: 7f.ToString("F0")),
-            CardArt.Stat(isPositive: true, name: "Deer lasts", amount: 12f.ToString("F0") + "s"),
-            CardArt.Stat(isPositive: false, name: "Cooldown", amount: 22f.ToString("F0") + "s")
+                amount: DeerBehavior.HealPerSecond.ToString("F0") + " HP/s"),
+            CardArt.Stat(isPositive: true, name: "Glow radius", amount: DeerBehavior.AuraRadius.ToString("F0")),
+            CardArt.Stat(isPositive: true, name: "Deer lasts", amount: DeerBehavior.Lifetime.ToString("F0") + "s"),
+            CardArt.Stat(isPositive: false, name: "Cooldown", amount: DeerBehavior.SummonCooldown.ToString("F0") + "s")
         };
         protected override CardThemeColor.CardThemeColorType GetTheme() => CardThemeColor.CardThemeColorType.NatureBrown;
         public override string GetModName() => "JJK Ten Shadows";

@@ -28,7 +28,7 @@ namespace MyFirstMod
             WolfHealth health = go.AddComponent<WolfHealth>();
             health.owner = owner;
             health.behavior = deer;
-            health.SetMaxHealth(250f);
+            health.SetMaxHealth(DeerBehavior.MaxHealth);
             health.SetBarPlacement(2.2f, DeerSprites.BodyHeight + 0.4f);
 
             Debug.Log($"[Deer] summoned {id} for player {owner.playerID}"

@@ -57,8 +57,8 @@ namespace MyFirstMod
             return new CardInfoStat[]
             {
                 CardArt.Stat(true, "Adapts to", "bullets, poison, burn, stun, freeze, dazzle"),
-                CardArt.Stat(true, "Per adaptation", "-" + 20f.ToString("F0") + "% damage / -" + 25f.ToString("F0") + "% duration"),
-                CardArt.Stat(true, "Stacks", "up to " + 4 + "x each, until the round ends")
+                CardArt.Stat(true, "Per adaptation", "-" + (Adaptation.DamageStep * 100f).ToString("F0") + "% damage / -" + (Adaptation.StatusStep * 100f).ToString("F0") + "% duration"),
+                CardArt.Stat(true, "Stacks", "up to " + Adaptation.MaxLevel + "x each, until the round ends")
             };
         }
 

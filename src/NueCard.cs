@@ -35,12 +35,12 @@ namespace MyFirstMod
 
         protected override CardInfoStat[] GetStats() => new[]
         {
-            CardArt.Stat(true,  "Shock damage", 20f.ToString("F0")),
-            CardArt.Stat(true,  "Stun", 0.75f.ToString("0.##") + "s"),
-            CardArt.Stat(true,  "Flight", 3f.ToString("F0") + "s"),
-            CardArt.Stat(true,  "Nue health", 150f.ToString("F0")),
-            CardArt.Stat(true,  "Nue lasts", 20f.ToString("F0") + "s"),
-            CardArt.Stat(false, "Cooldown", 12f.ToString("F0") + "s"),
+            CardArt.Stat(true,  "Shock damage", NueBehavior.ShockDamage.ToString("F0")),
+            CardArt.Stat(true,  "Stun", NueBehavior.StunTime.ToString("0.##") + "s"),
+            CardArt.Stat(true,  "Flight", NueBehavior.FlightTime.ToString("F0") + "s"),
+            CardArt.Stat(true,  "Nue health", NueBehavior.MaxHealth.ToString("F0")),
+            CardArt.Stat(true,  "Nue lasts", NueBehavior.Lifetime.ToString("F0") + "s"),
+            CardArt.Stat(false, "Cooldown", NueBehavior.SummonCooldown.ToString("F0") + "s"),
         };
 
         protected override CardThemeColor.CardThemeColorType GetTheme() => CardThemeColor.CardThemeColorType.EvilPurple;

@@ -58,7 +58,7 @@ namespace MyFirstMod
             var hp = go.AddComponent<WolfHealth>();
             hp.owner = owner;
             hp.behavior = beh;
-            hp.SetMaxHealth(150f);
+            hp.SetMaxHealth(NueBehavior.MaxHealth);
             hp.SetBarPlacement(2.4f, 2.0f);
 
             Debug.Log("[Nue] spawned " + id + " for player " + owner.playerID

@@ -39,11 +39,11 @@ namespace MyFirstMod
         {
             return new[]
             {
-                CardArt.Stat(true,  "Charge damage",   15f.ToString("F0") + "-"
-                                                       + 70f.ToString("F0")),
-                CardArt.Stat(true,  "Full power after", 30f.ToString("F0") + " units"),
-                CardArt.Stat(true,  "Ox health",       300f.ToString("F0")),
-                CardArt.Stat(false, "Cooldown",        12f.ToString("F0") + "s"),
+                CardArt.Stat(true,  "Charge damage",   OxBehavior.MinDamage.ToString("F0") + "-"
+                                                       + OxBehavior.MaxDamage.ToString("F0")),
+                CardArt.Stat(true,  "Full power after", OxBehavior.FullPowerDistance.ToString("F0") + " units"),
+                CardArt.Stat(true,  "Ox health",       OxBehavior.MaxHealth.ToString("F0")),
+                CardArt.Stat(false, "Cooldown",        OxBehavior.SummonCooldown.ToString("F0") + "s"),
             };
         }
         protected override CardThemeColor.CardThemeColorType GetTheme()
@@ -140,7 +140,7 @@ namespace MyFirstMod
             var health = go.AddComponent<WolfHealth>();
             health.owner = owner;
             health.behavior = ox;
-            health.SetMaxHealth(300f);
+            health.SetMaxHealth(OxBehavior.MaxHealth);
             // The bar sits a little above the top of the ox.
             health.SetBarPlacement(2.5f, OxSprites.BodyHeight + 0.5f);
 

@@ -40,8 +40,8 @@ namespace MyFirstMod
 
         protected override CardInfoStat[] GetStats() => new CardInfoStat[]
         {
-            CardArt.Stat(true,  "Slash damage",  45f.ToString("F0") + " x your damage"),
-            CardArt.Stat(true,  "Reach",         3.4f.ToString("0.#")),
+            CardArt.Stat(true,  "Slash damage",  WeaponWielder.SwordDamage.ToString("F0") + " x your damage"),
+            CardArt.Stat(true,  "Reach",         WeaponWielder.SwordReach.ToString("0.#")),
             CardArt.Stat(true,  "Cuts shikigami", "yes"),
             CardArt.Stat(false, "While equipped", "no shooting"),
         };

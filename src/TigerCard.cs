@@ -36,11 +36,11 @@ namespace MyFirstMod
         {
             return new CardInfoStat[]
             {
-                CardArt.Stat(true, "Claw damage", 60f.ToString("F0")),
-                CardArt.Stat(true, "Burn", 5f.ToString("F0") + "%/tick for " + 6f.ToString("F0") + "s"),
+                CardArt.Stat(true, "Claw damage", TigerFuneral.ClawDamage.ToString("F0")),
+                CardArt.Stat(true, "Burn", (TigerFuneral.BurnPerTick * 100f).ToString("F0") + "%/tick for " + (TigerFuneral.BurnTicks * TigerFuneral.BurnInterval).ToString("F0") + "s"),
                 CardArt.Stat(true, "Other shadows", "+" + ((ShadowDamage.TigerBoost - 1f) * 100f).ToString("F0") + "% damage"),
                 CardArt.Stat(true, "Shadows", "ignore block"),
-                CardArt.Stat(false, "Cooldown", 20f.ToString("F0") + "s"),
+                CardArt.Stat(false, "Cooldown", TigerFuneral.SummonCooldown.ToString("F0") + "s"),
             };
         }
         protected override CardThemeColor.CardThemeColorType GetTheme() { return CardThemeColor.CardThemeColorType.DestructiveRed; }

@@ -36,11 +36,11 @@ namespace MyFirstMod
         {
             return new CardInfoStat[]
             {
-                CardArt.Stat(true, "Tongue range", 35f.ToString("F0")),
-                CardArt.Stat(true, "Hold", 2f.ToString("0.#") + "s"),
-                CardArt.Stat(true, "Tongue damage", 10f.ToString("F0")),
-                CardArt.Stat(true, "Toad health", 250f.ToString("F0")),
-                CardArt.Stat(false, "Cooldown", 10f.ToString("F0") + "s"),
+                CardArt.Stat(true, "Tongue range", ToadBehavior.TongueRange.ToString("F0")),
+                CardArt.Stat(true, "Hold", ToadBehavior.HoldTime.ToString("0.#") + "s"),
+                CardArt.Stat(true, "Tongue damage", ToadBehavior.TongueDamage.ToString("F0")),
+                CardArt.Stat(true, "Toad health", ToadBehavior.MaxHealth.ToString("F0")),
+                CardArt.Stat(false, "Cooldown", ToadBehavior.SummonCooldown.ToString("F0") + "s"),
             };
         }
         protected override CardThemeColor.CardThemeColorType GetTheme() { return CardThemeColor.CardThemeColorType.EvilPurple; }
