@@ -116,7 +116,7 @@ namespace MyFirstMod
             {
                 nextCheck = Time.time + CheckInterval;
                 if (!keepWithoutCard && Time.time >= graceUntil
-                    && !Shadows.HasCard(player, "Divine General Mahoraga"))
+                    && !Shadows.HasCard(player, MahoragaCard.CardTitle))
                 {
                     Destroy(this);
                     return;

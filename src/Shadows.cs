@@ -30,7 +30,7 @@ namespace MyFirstMod
             new ShadowDef
             {
                 Name = p => "Black-Bladed Sword" + (WeaponWielder.Equipped(p) == "Black-Bladed Sword" ? " (equipped - pick to put away)" : " (pick to equip)"),
-                CardTitle = "Black-Bladed Sword", Cooldown = 0f, MaxActive = _ => 1,
+                CardTitle = SwordCard.CardTitle, Cooldown = 0f, MaxActive = _ => 1,
                 Icon = p => WeaponWielder.SwordSprite(),
                 ActiveCount = _ => 0,
                 Toggle = p => WeaponWielder.RequestToggle(p, "Black-Bladed Sword")
@@ -44,7 +44,7 @@ namespace MyFirstMod
             new ShadowDef
             {
                 Name = p => "Chimera Shadow Garden",
-                CardTitle = "Chimera Shadow Garden", Cooldown = 40f, Cost = 60f, MaxActive = _ => 1,
+                CardTitle = DomainCard.CardTitle, Cooldown = ChimeraDomain.Cooldown, Cost = ChimeraDomain.CostCE, MaxActive = _ => 1,
                 Icon = p => ChimeraDomain.Icon(),
                 Summon = ChimeraDomain.Cast, ActiveCount = ChimeraDomain.ActiveCount
             },
@@ -52,7 +52,7 @@ namespace MyFirstMod
             new ShadowDef
             {
                 Name = p => "Shadow Swim",
-                CardTitle = "Shadow Swim", Cooldown = 6f, Cost = 20f, MaxActive = _ => 1,
+                CardTitle = ShadowSwimCard.CardTitle, Cooldown = ShadowSwim.Cooldown, Cost = ShadowSwim.CostCE, MaxActive = _ => 1,
                 Icon = p => CardIcon("swim_cardart.png"),
                 Summon = ShadowSwim.Cast, ActiveCount = p => ShadowSwim.IsSwimming(p) ? 1 : 0
             },
@@ -60,7 +60,7 @@ namespace MyFirstMod
             new ShadowDef
             {
                 Name = p => "Shadow Clones" + (WeaponWielder.IsEquipped(p) ? " (with your sword)" : " (with your gun)"),
-                CardTitle = "Shadow Clones", Cooldown = 10f, Cost = 30f, MaxActive = _ => 1,
+                CardTitle = ShadowClonesCard.CardTitle, Cooldown = ShadowClone.Cooldown, Cost = ShadowClone.CostCE, MaxActive = _ => 1,
                 Icon = p => CardIcon("clones_cardart.png"),
                 Summon = ShadowClone.Cast, ActiveCount = ShadowClone.ActiveCount
             }
@@ -74,32 +74,32 @@ namespace MyFirstMod
             {
                 Name = p => DivineDogs.TotalityDestroyed(p) ? "Divine Dog: Totality (destroyed)"
                           : DivineDogs.HasTotality(p) ? "Divine Dog: Totality" : "Divine Dogs",
-                CardTitle = "Unlock Ten Shadows", Cooldown = 8f, Cost = 20f,
-                MaxActive = p => DivineDogs.TotalityDestroyed(p) ? 0 : DivineDogs.HasTotality(p) ? 1 : 2,
-                Icon = p => WolfSprite.Get(DivineDogs.HasTotality(p) ? 2 : 0),
+                CardTitle = UnlockTenShadowsCard.CardTitle, Cooldown = WolfBehavior.SummonCooldown, Cost = 20f,
+                MaxActive = p => DivineDogs.TotalityDestroyed(p) ? 0 : DivineDogs.HasTotality(p) ? 1 : WolfBehavior.MaxDogs,
+                Icon = p => WolfSprite.Get(DivineDogs.HasTotality(p) ? DivineDogs.Totality : DivineDogs.Black),
                 Summon = WolfNet.SummonDog, ActiveCount = WolfNet.ActiveCount
             },
 
             new ShadowDef
             {
                 Name = _ => "Nue",
-                CardTitle = "Nue", Cooldown = 12f, Cost = 30f, MaxActive = _ => 1,
-                Icon = p => NueSprites.Get(0),
+                CardTitle = NueCard.CardTitle, Cooldown = NueBehavior.SummonCooldown, Cost = 30f, MaxActive = _ => 1,
+                Icon = p => NueSprites.Get(NueSprites.Up),
                 Summon = WolfNet.SummonNue, ActiveCount = WolfNet.NueCount
             },
 
             new ShadowDef
             {
                 Name = _ => "Toad",
-                CardTitle = "Toad", Cooldown = 10f, Cost = 25f, MaxActive = _ => 1,
-                Icon = p => ToadSprites.Get(0),
+                CardTitle = ToadCard.CardTitle, Cooldown = ToadBehavior.SummonCooldown, Cost = 25f, MaxActive = _ => 1,
+                Icon = p => ToadSprites.Get(ToadSprites.Closed),
                 Summon = WolfNet.SummonToad, ActiveCount = WolfNet.ToadCount
             },
 
             new ShadowDef
             {
                 Name = _ => "Great Serpent",
-                CardTitle = "Great Serpent", Cooldown = 14f, Cost = 35f, MaxActive = _ => 1,
+                CardTitle = SerpentCard.CardTitle, Cooldown = SerpentBehavior.SummonCooldown, Cost = 35f, MaxActive = _ => 1,
                 Icon = p => SerpentSprites.Body(),
                 Summon = WolfNet.SummonSerpent, ActiveCount = WolfNet.SerpentCount
             },
@@ -107,15 +107,15 @@ namespace MyFirstMod
             new ShadowDef
             {
                 Name = _ => "Max Elephant",
-                CardTitle = "Max Elephant", Cooldown = 18f, Cost = 45f, MaxActive = _ => 1,
-                Icon = p => ElephantSprites.Get(0),
+                CardTitle = ElephantCard.CardTitle, Cooldown = ElephantBehavior.SummonCooldown, Cost = 45f, MaxActive = _ => 1,
+                Icon = p => ElephantSprites.Get(ElephantSprites.Idle),
                 Summon = WolfNet.SummonElephant, ActiveCount = WolfNet.ElephantCount
             },
 
             new ShadowDef
             {
                 Name = _ => "Rabbit Escape",
-                CardTitle = "Rabbit Escape", Cooldown = 14f, Cost = 25f, MaxActive = _ => 1,
+                CardTitle = RabbitCard.CardTitle, Cooldown = RabbitSwarm.SummonCooldown, Cost = 25f, MaxActive = _ => 1,
                 Icon = p => RabbitSprites.Get(),
                 Summon = WolfNet.SummonRabbits, ActiveCount = WolfNet.RabbitCount
             },
@@ -123,15 +123,15 @@ namespace MyFirstMod
             new ShadowDef
             {
                 Name = _ => "Piercing Ox",
-                CardTitle = "Piercing Ox", Cooldown = 12f, Cost = 35f, MaxActive = _ => 1,
-                Icon = p => OxSprites.Get(1),
+                CardTitle = OxCard.CardTitle, Cooldown = OxBehavior.SummonCooldown, Cost = 35f, MaxActive = _ => 1,
+                Icon = p => OxSprites.Get(OxSprites.Run),
                 Summon = WolfNet.SummonOx, ActiveCount = WolfNet.OxCount
             },
 
             new ShadowDef
             {
                 Name = _ => "Round Deer",
-                CardTitle = "Round Deer", Cooldown = 22f, Cost = 40f, MaxActive = _ => 1,
+                CardTitle = DeerCard.CardTitle, Cooldown = DeerBehavior.SummonCooldown, Cost = 40f, MaxActive = _ => 1,
                 Icon = p => DeerSprites.Get(),
                 Summon = WolfNet.SummonDeer, ActiveCount = WolfNet.DeerCount
             },
@@ -139,8 +139,8 @@ namespace MyFirstMod
             new ShadowDef
             {
                 Name = _ => "Tiger Funeral",
-                CardTitle = "Tiger Funeral", Cooldown = 20f, Cost = 55f, MaxActive = _ => 1,
-                Icon = p => WolfSprite.Get(3),
+                CardTitle = TigerCard.CardTitle, Cooldown = TigerFuneral.SummonCooldown, Cost = 55f, MaxActive = _ => 1,
+                Icon = p => WolfSprite.Get(DivineDogs.Tiger),
                 Summon = WolfNet.SummonTiger, ActiveCount = WolfNet.TigerCount
             },
 
@@ -148,7 +148,7 @@ namespace MyFirstMod
             new ShadowDef
             {
                 Name = p => "Mahoraga's wheel: " + (MahoragaWheel.IsOn(p) ? "ON" : "OFF") + " (pick to toggle)",
-                CardTitle = "Divine General Mahoraga", Cooldown = 0f, MaxActive = _ => 1,
+                CardTitle = MahoragaCard.CardTitle, Cooldown = 0f, MaxActive = _ => 1,
                 Icon = p => MahoragaWheel.Icon(),
                 ActiveCount = _ => 0,
                 Toggle = MahoragaWheel.RequestToggle
@@ -157,12 +157,12 @@ namespace MyFirstMod
 
         public static bool IsShadowCard(CardInfo card)
         {
-            if (card == null || card.cardName == "Unlock Ten Shadows")
+            if (card == null || card.cardName == UnlockTenShadowsCard.CardTitle)
             {
                 return false;
             }
 
-            if (card.cardName == "Divine General Mahoraga")
+            if (card.cardName == MahoragaCard.CardTitle)
             {
                 return true;
             }
