@@ -58,8 +58,8 @@ namespace MyFirstMod
             return sr;
         }
 
-        private float Radius => TigerBuffs.Active(owner) ? AuraRadius + 2f : AuraRadius;
-        private float HealRate => TigerBuffs.Active(owner) ? 15f + 5f : HealPerSecond;
+        private float Radius => TigerBuffs.Active(owner) ? TigerBuffs.DeerRadius : AuraRadius;
+        private float HealRate => TigerBuffs.Active(owner) ? TigerBuffs.DeerHeal : HealPerSecond;
 
         private Vector2 AuraCenter => (Vector2)transform.position
                                       + Vector2.up * (DeerSprites.BodyHeight * 0.4f);

@@ -233,9 +233,9 @@ namespace MyFirstMod
             // Tiger buff: longer, wider and stronger water
             if (TigerBuffs.Active(owner))
             {
-                waterTime = 8f;
-                waterHalfWidth = 9f;
-                slowAmount = 0.8f;
+                waterTime = TigerBuffs.ElephantWaterTime;
+                waterHalfWidth = TigerBuffs.ElephantWaterHalfWidth;
+                slowAmount = TigerBuffs.ElephantSlow;
             }
             for (int i = 0; i < Droplets; i++)
             {

@@ -211,12 +211,12 @@ namespace MyFirstMod
 
         private void Shock()
         {
-            nextShock = Time.time + (TigerBuffs.Active(owner) ? 2f : ShockCooldown);
+            nextShock = Time.time + (TigerBuffs.Active(owner) ? TigerBuffs.NueShockCooldown : ShockCooldown);
             shockFlashUntil = Time.time + 0.45f;
             if (targetPlayer != null)
             {
                 ShadowDamage.Hit(this, targetPlayer, ShockDamage, Vector2.up);
-                WolfNet.SendStun(targetPlayer, TigerBuffs.Active(owner) ? 1.25f : StunTime);
+                WolfNet.SendStun(targetPlayer, TigerBuffs.Active(owner) ? TigerBuffs.NueStun : StunTime);
             }
             else if (targetDummy != null)
             {

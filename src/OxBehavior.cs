@@ -208,7 +208,7 @@ namespace MyFirstMod
         private void Home(Vector2 pos)
         {
             Transform target = null;
-            float best = 40f;
+            float best = TigerBuffs.OxHomingRange;
             foreach (Player p in PlayerManager.instance.players)
                 if (p.teamID != owner.teamID && !p.data.dead && !hitPlayers.Contains(p.playerID))
                 {

@@ -94,10 +94,10 @@ namespace MyFirstMod
                 return;
             }
 
-            Transform target = TigerBuffs.Active(owner) ? NearestEnemy(30f) : null;
+            Transform target = TigerBuffs.Active(owner) ? NearestEnemy(TigerBuffs.RabbitChaseRange) : null;
             if (target != null)
                 center = Vector2.MoveTowards(center, target.position,
-                    SummonCooldown * Time.deltaTime);
+                    TigerBuffs.RabbitChaseSpeed * Time.deltaTime);
             else
                 center = Vector2.Lerp(center, owner.transform.position,
                     1f - Mathf.Exp(-Follow * Time.deltaTime));

@@ -111,7 +111,7 @@ namespace MyFirstMod
             if (!lashed && target != null && Time.time >= nextTongue)
             {
                 lashed = true;
-                float holdTime = TigerBuffs.Active(owner) ? HoldTime * 1.5f : HoldTime;
+                float holdTime = TigerBuffs.Active(owner) ? TigerBuffs.ToadHold : HoldTime;
                 dieAt = Time.time + holdTime + AfterGrabTime;
 
                 if (foundPlayer != null)
@@ -189,7 +189,7 @@ namespace MyFirstMod
             foundPlayer = null;
             foundDummy = null;
             Transform best = null;
-            float bestDist = TigerBuffs.Active(owner) ? 50f : TongueRange;
+            float bestDist = TigerBuffs.Active(owner) ? TigerBuffs.ToadRange : TongueRange;
             Vector2 here = transform.position;
 
             if (lashed)

@@ -92,17 +92,17 @@ namespace MyFirstMod
         Player currentPlayer;
         DummyTarget currentDummy;
 
-        public bool IsTotality { get { return variant == 2; } }
-        public bool IsTiger { get { return variant == 3; } }
-        float BiteDmg { get { return IsTiger ? 60f : (IsTotality ? 45f : 25f); } }
-        float BiteCd { get { return IsTiger ? 0.7f : (IsTotality ? TotalityBiteCooldown : 1f); } }
-        float PounceCd { get { return IsTiger ? 1.2f : (IsTotality ? TotalityPounceCooldown : 2f); } }
-        float SpeedMult { get { return IsTiger ? 1.25f : ((IsTotality ? TotalitySpeedBonus : 1f) * (TigerBuffs.Active(owner) ? TotalitySpeedBonus : 1f)); } }
-        float SizeMult { get { return IsTiger ? 1.5f : (IsTotality ? TotalityPounceCooldown : 1f); } }
-        float HuntRange { get { return IsTiger ? 12f : TrackRange; } }
-        float Leash { get { return IsTiger ? 18f : LeashRange; } }
-        float LifeSpan { get { return IsTiger ? 20f : Lifetime; } }
-        int WhiteOffset { get { return variant == 1 ? 1 : 0; } }
+        public bool IsTotality { get { return variant == DivineDogs.Totality; } }
+        public bool IsTiger { get { return variant == DivineDogs.Tiger; } }
+        float BiteDmg { get { return IsTiger ? TigerFuneral.ClawDamage : (IsTotality ? DivineDogs.TotalityBiteDamage : BiteDamage); } }
+        float BiteCd { get { return IsTiger ? TigerFuneral.ClawCooldown : (IsTotality ? TotalityBiteCooldown : BiteCooldown); } }
+        float PounceCd { get { return IsTiger ? TigerFuneral.PounceCooldown : (IsTotality ? TotalityPounceCooldown : PounceCooldown); } }
+        float SpeedMult { get { return IsTiger ? TigerFuneral.SpeedBonus : ((IsTotality ? TotalitySpeedBonus : 1f) * (TigerBuffs.Active(owner) ? TigerBuffs.DogSpeed : 1f)); } }
+        float SizeMult { get { return IsTiger ? TigerFuneral.Size : (IsTotality ? DivineDogs.TotalitySize : 1f); } }
+        float HuntRange { get { return IsTiger ? TigerFuneral.HuntRange : TrackRange; } }
+        float Leash { get { return IsTiger ? TigerFuneral.LeashRange : LeashRange; } }
+        float LifeSpan { get { return IsTiger ? TigerFuneral.Lifetime : Lifetime; } }
+        int WhiteOffset { get { return variant == DivineDogs.White ? 1 : 0; } }
 
         // feet on the ground, whatever the size
         float Foot { get { return FootDepth * SizeMult; } }
@@ -110,16 +110,16 @@ namespace MyFirstMod
 
         public void BecomeTotality()
         {
-            variant = 2;
+            variant = DivineDogs.Totality;
             gameObject.name = "DivineDog_Totality";
-            transform.position += Vector3.up * FootDepth * (TotalityPounceCooldown - transform.localScale.y); // keep feet on the ground as it grows
-            transform.localScale = Vector3.one * TotalityPounceCooldown;
-            transform.Find("Visual").GetComponent<SpriteRenderer>().sprite = WolfSprite.Get(2);
+            transform.position += Vector3.up * FootDepth * (DivineDogs.TotalitySize - transform.localScale.y); // keep feet on the ground as it grows
+            transform.localScale = Vector3.one * DivineDogs.TotalitySize;
+            transform.Find("Visual").GetComponent<SpriteRenderer>().sprite = WolfSprite.Get(DivineDogs.Totality);
 
             var h = GetComponent<WolfHealth>();
             if (h != null)
             {
-                h.SetMaxHealth(450f);
+                h.SetMaxHealth(DivineDogs.TotalityHealth);
                 h.SetRetreating(false);
             }
             // the marker is rebuilt in the new colour
@@ -135,11 +135,11 @@ namespace MyFirstMod
         }
         public void BecomeTiger()
         {
-            variant = 3;
-            transform.localScale = Vector3.one * 1.5f;
-            transform.Find("Visual").GetComponent<SpriteRenderer>().sprite = WolfSprite.Get(3);
+            variant = DivineDogs.Tiger;
+            transform.localScale = Vector3.one * TigerFuneral.Size;
+            transform.Find("Visual").GetComponent<SpriteRenderer>().sprite = WolfSprite.Get(DivineDogs.Tiger);
             var h = GetComponent<WolfHealth>();
-            if (h != null) h.SetMaxHealth(500f);
+            if (h != null) h.SetMaxHealth(TigerFuneral.MaxHealth);
         }
 
         void Start()
@@ -165,7 +165,7 @@ namespace MyFirstMod
             }
 
             travelPhase = 2;                   // emerges from the ground
-            travelPhaseEnd = Time.time + 0.3f;
+            travelPhaseEnd = Time.time + EmergeTime;
         }
 
         void Update()
@@ -262,12 +262,12 @@ namespace MyFirstMod
                 {
                     float dealt = ShadowDamage.Hit(this, currentPlayer, BiteDmg, Vector2.up);
                     if (IsTiger)
-                        WolfNet.SendBurn(currentPlayer, dealt * 0.05f, 12, 0.5f, owner);
+                        WolfNet.SendBurn(currentPlayer, dealt * TigerFuneral.BurnPerTick, TigerFuneral.BurnTicks, TigerFuneral.BurnInterval, owner);
                 }
                 else if (currentDummy != null)
                 {
                     ShadowDamage.HitDummy(this, currentDummy, BiteDmg);
-                    if (IsTiger) currentDummy.Burn(BiteDmg * 0.05f, 12, 0.5f);
+                    if (IsTiger) currentDummy.Burn(BiteDmg * TigerFuneral.BurnPerTick, TigerFuneral.BurnTicks, TigerFuneral.BurnInterval);
                 }
             }
         }
@@ -574,9 +574,9 @@ namespace MyFirstMod
 
             if (marker == null)
             {
-                Color col = variant == 1 ? Color.white :
-                    variant == 2 ? new Color(0.8f, 0.95f, 1f) :
-                    variant == 3 ? new Color(1f, 0.55f, 0.15f) :
+                Color col = variant == DivineDogs.White ? Color.white :
+                    variant == DivineDogs.Totality ? new Color(0.8f, 0.95f, 1f) :
+                    variant == DivineDogs.Tiger ? new Color(1f, 0.55f, 0.15f) :
                     new Color(0.75f, 0.55f, 1f);
                 marker = HuntMarker.Create(col, WhiteOffset * 22f);
             }
