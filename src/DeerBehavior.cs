@@ -132,7 +132,7 @@ namespace MyFirstMod
             float wave = Mathf.Repeat(t * 0.7f, 1f);
             ringSr.transform.localPosition = center;
             ringSr.transform.localScale = Vector3.one * d * wave * drawK;
-            ringSr.color = new Color(0.7f, 1f, 0.85f, HealTick * (1f - wave));
+            ringSr.color = new Color(0.7f, 1f, 0.85f, 0.25f * (1f - wave));
 
             for (int i = 0; i < Sparkles; i++)
             {

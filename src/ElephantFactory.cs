@@ -115,7 +115,7 @@ namespace MyFirstMod
 
         private float FallTime
         {
-            get { return Mathf.Max(WaterTick, Mathf.Sqrt(2f * dropHeight / Gravity)); }
+            get { return Mathf.Max(0.25f, Mathf.Sqrt(2f * dropHeight / Gravity)); }
         }
 
         /// <summary>Damage at the moment of landing. It grows with the fall height, up to MaxDamage.</summary>
@@ -343,8 +343,8 @@ namespace MyFirstMod
             if (t >= 0f && t < 0.45f)
             {
                 float g = t / 0.45f;
-                ringSr.transform.localScale = new Vector3(ElephantSprites.Width * 2f * g, DamagePerUnit * g, 1f);
-                ringSr.color = new Color(0.7f, 0.85f, 1f, SlowAmount * (1f - g));
+                ringSr.transform.localScale = new Vector3(ElephantSprites.Width * 2f * g, 3.5f * g, 1f);
+                ringSr.color = new Color(0.7f, 0.85f, 1f, 0.6f * (1f - g));
             }
             else
             {
@@ -358,7 +358,7 @@ namespace MyFirstMod
                 float width = waterHalfWidth * 2f * grow;
                 float wave = 1f + Mathf.Sin(now * 6f) * 0.03f;  // small surface shimmer
                 waterEdgeSr.transform.localScale = new Vector3(width * 1.05f * wave, 1.6f, 1f);
-                waterEdgeSr.transform.localPosition = new Vector3(0f, WaterTick, 0f);
+                waterEdgeSr.transform.localPosition = new Vector3(0f, 0.25f, 0f);
                 waterEdgeSr.color = new Color(0.3f, 0.55f, 1f, 0.5f * fade);
                 waterSr.transform.localScale = new Vector3(width * wave, 1.1f, 1f);
                 waterSr.transform.localPosition = new Vector3(0f, 0.3f, 0f);

@@ -284,7 +284,7 @@ namespace MyFirstMod
             bool wingDown = flapPhase % 1f < 0.5f;
             bool flash = Time.time < shockFlashUntil ||
                          (Time.time < nextShock && Mathf.Repeat(Time.time * 7f, 1f) < 0.12f);
-            sr.sprite = NueSprites.Get(flash ? (wingDown ? 2 : 3) : (wingDown ? 0 : 1));
+            sr.sprite = NueSprites.Get(flash ? (wingDown ? NueSprites.UpShock : NueSprites.DownShock) : (wingDown ? NueSprites.Up : NueSprites.Down));
         }
 
         private void BuildFlightBar()

@@ -75,9 +75,9 @@ namespace MyFirstMod
             phaseStart = Time.time;
             speed = StartSpeed;
             for (int i = 0; i < Afterimages; i++)
-                ghosts[i] = Part("Afterimage", OxSprites.Get(1), 9, new Color(0.6f, 0.45f, 1f, 0f));
+                ghosts[i] = Part("Afterimage", OxSprites.Get(OxSprites.Run), 9, new Color(0.6f, 0.45f, 1f, 0f));
             dustSr = Part("Dust", ElephantSprites.Disc(), 11, new Color(0.6f, 0.5f, 0.8f, 0f));
-            bodySr = Part("Body", OxSprites.Get(0), 10, Color.white);
+            bodySr = Part("Body", OxSprites.Get(OxSprites.Stand), 10, Color.white);
             for (int i = 0; i < trail.Length; i++)
                 trail[i] = transform.position;
 
@@ -171,7 +171,7 @@ namespace MyFirstMod
             if (MapCast.Cast(mapMask, chestStart, new Vector2(Dir, 0f), edge + step, out hit)
                 || MapCast.Cast(mapMask, hornStart, new Vector2(Dir, 0f), edge + step, out hit))
             {
-                pos.x += (Dir) * Mathf.Max(0f, hit.distance - edge);
+                pos.x += Dir * Mathf.Max(0f, hit.distance - edge);
                 transform.position = pos;
                 crashed = true;
                 Enter(Phase.End);
@@ -332,7 +332,7 @@ namespace MyFirstMod
             switch (phase)
             {
                 case Phase.WindUp:
-                    bodySr.sprite = OxSprites.Get(0);
+                    bodySr.sprite = OxSprites.Get(OxSprites.Stand);
                     bodyOffset = new Vector3(Mathf.Sin(t * 40f) * 0.06f, 0f, 0f);
                     bodyScale = new Vector3(1f, 1f - 0.05f * Mathf.Abs(Mathf.Sin(t * 20f)), 1f);
                     break;
@@ -340,7 +340,7 @@ namespace MyFirstMod
                 case Phase.Charge:
                     float gait = Mathf.Lerp(6f, 14f, power);
                     bool stride = Mathf.Repeat(now * gait, 1f) < 0.5f;
-                    bodySr.sprite = OxSprites.Get(stride ? 1 : 0);
+                    bodySr.sprite = OxSprites.Get(stride ? OxSprites.Run : OxSprites.Stand);
                     bodyOffset = new Vector3(0f,
                         Mathf.Abs(Mathf.Sin(now * gait * Mathf.PI)) * 0.15f, 0f);
                     bodyScale = new Vector3(1f + power * 0.08f, 1f - power * 0.04f, 1f);
@@ -349,7 +349,7 @@ namespace MyFirstMod
                 case Phase.End:
                     float settle = Mathf.Clamp01(t / EndTime);
                     float shudder = crashed ? Mathf.Sin(t * 60f) * 0.15f * (1f - settle) : 0f;
-                    bodySr.sprite = OxSprites.Get(0);
+                    bodySr.sprite = OxSprites.Get(OxSprites.Stand);
                     bodyOffset = new Vector3(shudder, 0f, 0f);
                     bodyScale = new Vector3(1f, 1f - settle, 1f);
                     break;
@@ -377,7 +377,7 @@ namespace MyFirstMod
                 ? 4f + t * 8f
                 : 2.2f + Mathf.Sin(now * 30f) * 0.3f;
             dustSr.transform.localPosition =
-                new Vector3(phase == Phase.End ? Dir * 5.5f * 0.4f : -Dir * 5.5f * 0.35f, 0.2f, 0f);
+                new Vector3(phase == Phase.End ? Dir * OxSprites.Width * 0.4f : -Dir * OxSprites.Width * 0.35f, 0.2f, 0f);
             dustSr.transform.localScale = new Vector3(dustWidth, dustWidth * 0.4f, 1f);
             dustSr.color = new Color(0.6f, 0.5f, 0.8f, dustAlpha);
         }

@@ -212,7 +212,7 @@ namespace MyFirstMod
         {
             float reachSqr = reach * reach;
             foreach (Rabbit r in rabbits)
-                if ((r.pos + Vector2.up * HitCooldown - pos).sqrMagnitude < reachSqr)
+                if ((r.pos + Vector2.up * 0.3f - pos).sqrMagnitude < reachSqr)
                     return true;
             return false;
         }
@@ -223,7 +223,7 @@ namespace MyFirstMod
         {
             Vector2 away = pos - center;
             if (away.sqrMagnitude < 0.01f)
-                away = new Vector2(Random.value < 0.5f ? -1f : 1f, HitCooldown);
+                away = new Vector2(Random.value < 0.5f ? -1f : 1f, 0.3f);
             return away.normalized;
         }
 

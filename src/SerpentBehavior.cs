@@ -141,7 +141,7 @@ namespace MyFirstMod
             // -------------------------------
             if (isAuthority && Time.time >= nextStateSend)
             {
-                nextStateSend = Time.time + 0.10f;
+                nextStateSend = Time.time + StateInterval;
 
                 bool emerged = phase == Phase.Burst || phase == Phase.Coil;
 
@@ -188,7 +188,7 @@ namespace MyFirstMod
                         break;
                     }
 
-                    Vector2 ahead = ToadFactory.GroundBelow((Vector2)target.position);
+                    Vector2 ahead = ToadFactory.GroundBelow(target.position);
                     MoveShadowTo(ahead);
 
                     bool marked = Time.time - phaseStart >= MarkTime;
@@ -215,7 +215,7 @@ namespace MyFirstMod
                     // A dummy is dragged up into the coils.
                     if (targetDummy != null)
                     {
-                        targetDummy.transform.position = Vector2.Lerp((Vector2)targetDummy.transform.position, CoilPoint(),
+                        targetDummy.transform.position = Vector2.Lerp(targetDummy.transform.position, CoilPoint(),
                             1f - Mathf.Exp(-12f * Time.deltaTime));
                     }
 
@@ -278,7 +278,7 @@ namespace MyFirstMod
         {
             target = prey;
             strikeSpot = ground;
-            base.transform.position = new Vector3(ground.x, ground.y, base.transform.position.z);
+            transform.position = new Vector3(ground.x, ground.y, transform.position.z);
             phaseEndCoil = Time.time + BurstTime + hold;
             Enter(Phase.Burst, BurstTime);
 
@@ -304,14 +304,14 @@ namespace MyFirstMod
             // The bar only shows while it's out of the ground.
             if (hp != null) hp.SetBarVisible(emerged);
 
-            if ((p == Phase.Lurk || p == Phase.Sink) && p == Phase.Lurk)
+            if (p == Phase.Lurk)
                 ClearPrey();
         }
 
         // ------------------------------------------------------------------
         private void MoveShadowTo(Vector2 ground)
         {
-            Vector2 p = Vector2.Lerp((Vector2)transform.position, ground,
+            Vector2 p = Vector2.Lerp(transform.position, ground,
                 1f - Mathf.Exp(-10f * Time.deltaTime));
             transform.position = new Vector3(p.x, p.y, transform.position.z);
         }
@@ -320,13 +320,13 @@ namespace MyFirstMod
         private bool FindPrey(float range)
         {
             float best = range;
-            Vector2 from = (Vector2)owner.transform.position;
+            Vector2 from = owner.transform.position;
 
             foreach (Player p in PlayerManager.instance.players)
             {
                 if (p.teamID != owner.teamID && !p.data.dead)
                 {
-                    float d = Vector2.Distance((Vector2)p.transform.position, from);
+                    float d = Vector2.Distance(p.transform.position, from);
                     if (d < best)
                     {
                         best = d;
@@ -339,7 +339,7 @@ namespace MyFirstMod
 
             foreach (DummyTarget d in DummyTarget.All)
             {
-                float dd = Vector2.Distance((Vector2)d.transform.position, from);
+                float dd = Vector2.Distance(d.transform.position, from);
                 if (dd < best)
                 {
                     best = dd;
@@ -356,8 +356,8 @@ namespace MyFirstMod
         {
             if (target == null) return false;
             if (targetPlayer != null && targetPlayer.data.dead) return false;
-            return Vector2.Distance((Vector2)target.position,
-                (Vector2)owner.transform.position) <= range;
+            return Vector2.Distance(target.position,
+                owner.transform.position) <= range;
         }
 
         private void ClearPrey()
@@ -426,7 +426,7 @@ namespace MyFirstMod
         // ------------------------------------------------------------------
         private void UpdateCopy()
         {
-            if (Time.time - lastNetUpdate > 3f)
+            if (Time.time - lastNetUpdate > CopyTimeout)
             {
                 Destroy(gameObject);
                 return;
@@ -437,7 +437,7 @@ namespace MyFirstMod
             // hole shows at roughly the same moment on every screen.
             if (phase == Phase.Lurk || phase == Phase.Mark)
             {
-                Vector2 p = Vector2.Lerp((Vector2)transform.position, netPos,
+                Vector2 p = Vector2.Lerp(transform.position, netPos,
                     1f - Mathf.Exp(-15f * Time.deltaTime));
                 transform.position = new Vector3(p.x, p.y, transform.position.z);
 
