@@ -5,6 +5,16 @@ using UnityEngine;
 
 namespace MyFirstMod
 {
+    public enum AdaptType
+    {
+        Bullets,     // 0
+        Poison,      // 1
+        Burn,        // 2
+        Stun,        // 3
+        Freeze,      // 4
+        Dazzle,      // 5
+    }
+
     /// <summary>
     /// Per-player adaptation levels for each damage and status type, shared with every machine.
     /// Damage types drop by 20% per level and status types by 25% per level.
