@@ -90,7 +90,7 @@ namespace MyFirstMod
                 attacker != null ? attacker.playerID : -1);
         }
 
-        // the Night Fury: a bird that appears above its owner.
+        // the nue: a thunderbird that appears above its owner.
         public static void SummonNue(Player owner, int id, Vector2 pos)
         {
             NetworkingManager.RPC(typeof(WolfNet), nameof(RPCA_SpawnNue), owner.playerID, id, pos.x, pos.y + 2.5f);
@@ -330,7 +330,7 @@ namespace MyFirstMod
             if (toad == null || target == null || target.data.dead) return;
 
             toad.StartGrab(target.transform, duration);
-            ShadowRestraint.Apply(target, toad, toad.HoldPoint, duration, 0.8f);
+            ShadowRestraint.Apply(target, toad, toad.HoldPoint, duration, ToadBehavior.PullTime);
         }
 
 
