@@ -26,7 +26,7 @@ namespace MyFirstMod
 
             WolfHealth hp = serpent.AddComponent<WolfHealth>();
             hp.owner = owner;
-            hp.behavior = (ShadowMinion)behavior;
+            hp.behavior = behavior;
             hp.SetMaxHealth(SerpentBehavior.MaxHealth);
             hp.SetBarPlacement(2.4f, 7.5f);
             hp.SetBarVisible(false);

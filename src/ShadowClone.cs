@@ -194,13 +194,13 @@ namespace MyFirstMod
         {
             float gun = owner.data.weaponHandler != null && owner.data.weaponHandler.gun != null
                 ? owner.data.weaponHandler.gun.damage : 1f;
-            float damage = sword ? 45f * gun : 55f * gun * GunShare;
+            float damage = sword ? WeaponWielder.SwordDamage * gun : 55f * gun * GunShare;
 
             Player p = target.GetComponent<Player>();
             if (p != null)
             {
                 ShadowDamage.Hit(this, p, damage, dir);
-                WolfNet.SendPush(p, dir * Cooldown + Vector2.up * 4f, 0.12f);
+                WolfNet.SendPush(p, dir * 10f + Vector2.up * 4f, 0.12f);
             }
             else
             {

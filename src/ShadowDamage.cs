@@ -17,13 +17,13 @@ namespace MyFirstMod
             if (owner == null) return false;
             foreach (ShadowMinion ally in WolfNet.Wolves.Values)
             {
-                if (ally is WolfBehavior && ally.owner == owner && ally.variant == 3) return true;
+                if (ally is WolfBehavior && ally.owner == owner && ally.variant == DivineDogs.Tiger) return true;
             }
             return false;
         }
 
         private static bool IsTiger(ShadowMinion source)
-            => source is WolfBehavior && source.variant == 3;
+            => source is WolfBehavior && source.variant == DivineDogs.Tiger;
 
         // Scales a hit by the tiger boost, unless the source *is* the tiger.
         public static float Scale(ShadowMinion source, float amount)

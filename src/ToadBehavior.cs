@@ -282,7 +282,7 @@ namespace MyFirstMod
 
             if (sr != null)
             {
-                sr.sprite = ToadSprites.Get(on ? 1 : 0);
+                sr.sprite = ToadSprites.Get(on ? ToadSprites.Open : ToadSprites.Closed);
             }
 
             SetTongueVisible(on);

@@ -14,7 +14,7 @@ namespace MyFirstMod
             visual.transform.SetParent(root.transform, false);
 
             var sr = visual.AddComponent<SpriteRenderer>();
-            sr.sprite = ToadSprites.Get(0);
+            sr.sprite = ToadSprites.Get(ToadSprites.Closed);
             sr.sortingOrder = 10;
 
             // The hitbox sits on the root, outside the flipping visual, so

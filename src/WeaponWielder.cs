@@ -195,8 +195,8 @@ namespace MyFirstMod
             float baseAngle = Mathf.Atan2(face.y, face.x) * Mathf.Rad2Deg;
             bool flip = face.x < 0f;
             float sweep;
-            if (age < SwingAnim)          sweep = Mathf.Lerp(flip ? -100f : 100f, flip ? ArcDegrees : -80f, age / SwingAnim);
-            else if (age < 0.26f)         sweep = flip ? ArcDegrees : -80f;   // hold through the impact beat
+            if (age < SwingAnim)          sweep = Mathf.Lerp(flip ? -100f : 100f, flip ? 80f : -80f, age / SwingAnim);
+            else if (age < 0.26f)         sweep = flip ? 80f : -80f;   // hold through the impact beat
             else                          sweep = flip ? -35f : 35f;          // drawn, guard stance
 
             root.position = transform.position + (Vector3)(face * (0.55f * size));

@@ -45,9 +45,9 @@ namespace MyFirstMod
         {
             return new CardInfoStat[]
             {
-                Stat(true, "Wolf health", 200f.ToString("F0")),
-                Stat(true, "Bite damage", 25f.ToString("F0")),
-                Stat(true, "Wolf lasts", 30f.ToString("F0") + "s"),
+                Stat(true, "Wolf health", WolfHealth.MaxHealth.ToString("F0")),
+                Stat(true, "Bite damage", WolfBehavior.BiteDamage.ToString("F0")),
+                Stat(true, "Wolf lasts", WolfBehavior.Lifetime.ToString("F0") + "s"),
                 Stat(false, "Cooldown", WolfSummoner.Cooldown.ToString("F0") + "s"),
             };
         }

@@ -23,8 +23,8 @@ namespace MyFirstMod
         private bool retreating;
         private Transform barFill;
         private SpriteRenderer barFillRenderer;
-        private float BarWidth = 2.16f;
-        private float BarY = 2.016f;
+        private float barWidth = 2.16f;
+        private float barY = 2.016f;
         private const float BarHeight = 0.2f;
         private Transform barBack;
 
@@ -36,16 +36,16 @@ namespace MyFirstMod
 
         public void SetBarPlacement(float width, float y)
         {
-            BarWidth = width;
-            BarY = y;
+            barWidth = width;
+            barY = y;
             if (barBack != null)
             {
-                barBack.localPosition = new Vector3(0f, BarY, 0f);
-                barBack.localScale = new Vector3(BarWidth + 0.1f, 0.28f, 1f);
+                barBack.localPosition = new Vector3(0f, barY, 0f);
+                barBack.localScale = new Vector3(barWidth + 0.1f, 0.28f, 1f);
             }
             if (barFill != null)
             {
-                barFill.localPosition = new Vector3(-BarWidth / 2f, BarY, 0f);
+                barFill.localPosition = new Vector3(-barWidth / 2f, barY, 0f);
             }
             UpdateBar();
         }
@@ -123,11 +123,11 @@ namespace MyFirstMod
             {
                 Debug.Log("[Wolf] died");
                 // A dying variant 1 wolf turns into the totality form.
-                if (behavior is WolfBehavior && behavior.variant == 1 && owner != null)
+                if (behavior is WolfBehavior && behavior.variant == DivineDogs.White && owner != null)
                 {
                     WolfNet.SendFormTotality(owner);
                 }
-                if (behavior is WolfBehavior && behavior.variant == 2 && owner != null)
+                if (behavior is WolfBehavior && behavior.variant == DivineDogs.Totality && owner != null)
                 {
                     WolfNet.SendTotalityDestroyed(owner);
                 }
@@ -153,8 +153,8 @@ namespace MyFirstMod
             GameObject back = new GameObject("HpBack");
             back.transform.SetParent(transform, false);
             barBack = back.transform;
-            back.transform.localPosition = new Vector3(0f, BarY, 0f);
-            back.transform.localScale = new Vector3(BarWidth + 0.1f, 0.28f, 1f);
+            back.transform.localPosition = new Vector3(0f, barY, 0f);
+            back.transform.localScale = new Vector3(barWidth + 0.1f, 0.28f, 1f);
             SpriteRenderer backRenderer = back.AddComponent<SpriteRenderer>();
             backRenderer.sprite = quad;
             backRenderer.color = new Color(0f, 0f, 0f, 0.75f);
@@ -162,7 +162,7 @@ namespace MyFirstMod
 
             GameObject fill = new GameObject("HpFill");
             fill.transform.SetParent(transform, false);
-            fill.transform.localPosition = new Vector3(-BarWidth / 2f, BarY, 0f);
+            fill.transform.localPosition = new Vector3(-barWidth / 2f, barY, 0f);
             barFill = fill.transform;
             barFillRenderer = fill.AddComponent<SpriteRenderer>();
             barFillRenderer.sprite = leftQuad;
@@ -173,7 +173,7 @@ namespace MyFirstMod
         {
             if (barFill == null) return;
             float ratio = Ratio;
-            barFill.localScale = new Vector3(BarWidth * ratio, BarHeight, 1f);
+            barFill.localScale = new Vector3(barWidth * ratio, BarHeight, 1f);
             barFillRenderer.color = retreating
                 ? new Color(0.35f, 0.75f, 1f)
                 : Color.Lerp(new Color(0.9f, 0.15f, 0.15f), new Color(0.3f, 0.9f, 0.35f), ratio);

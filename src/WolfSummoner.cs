@@ -40,7 +40,7 @@ namespace MyFirstMod
                 }
             }
 
-            if ((player.data.dead) || player.data.view.IsMine == false) return;
+            if (player.data.dead || !player.data.view.IsMine) return;
 
             if (SummonPressed() && Time.time >= nextAllowed)
             {
