@@ -5,7 +5,7 @@ using Xunit;
 
 namespace TenShadows.Tests
 {
-    // Job 17 (Black-Bladed Sword), job 18 (Chimera Shadow Garden), job 19 (Shadow Swim), job 20 (Shadow Clones).
+    // The Black-Bladed Sword, Chimera Shadow Garden, Shadow Swim and Shadow Clones.
     public class AbilityTests : Game
     {
         private Player megumi;

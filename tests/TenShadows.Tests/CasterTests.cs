@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TenShadows.Tests
 {
-    // Job 3 (the wheel), job 4 (summon by parry), job 5 (cursed energy).
+    // The wheel, summoning by parry, and cursed energy.
     public class CasterTests : Game
     {
         private static string[] Texts() =>

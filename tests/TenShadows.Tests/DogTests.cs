@@ -5,7 +5,7 @@ using Xunit;
 
 namespace TenShadows.Tests
 {
-    // Job 6 (Divine Dogs), job 7 (Totality), job 8 (Tiger Funeral).
+    // The Divine Dogs, Totality and Tiger Funeral.
     public class DogTests : Game
     {
         private Player megumi;

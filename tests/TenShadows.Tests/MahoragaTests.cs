@@ -4,7 +4,7 @@ using Xunit;
 
 namespace TenShadows.Tests
 {
-    // Job 16: Mahoraga's wheel adapts to what its wearer takes.
+    // Mahoraga's wheel adapts to what its wearer takes.
     public class MahoragaTests : Game
     {
         private Player megumi;

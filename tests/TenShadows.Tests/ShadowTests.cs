@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TenShadows.Tests
 {
-    // Job 21 (the Shadow Wolf card), job 22 (shadows take hits), job 23 (online play).
+    // The Shadow Wolf card, shadows taking hits, and online play.
     public class ShadowTests : Game
     {
         private static readonly List<(int wolfId, float amount, int attackerId)> damageReports = new List<(int, float, int)>();

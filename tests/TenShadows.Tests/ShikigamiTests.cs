@@ -5,7 +5,7 @@ using Xunit;
 
 namespace TenShadows.Tests
 {
-    // Jobs 9 to 15: Nue, Toad, Great Serpent, Max Elephant, Rabbit Escape, Piercing Ox, Round Deer.
+    // Nue, Toad, Great Serpent, Max Elephant, Rabbit Escape, Piercing Ox, Round Deer.
     public class ShikigamiTests : Game
     {
         private Player megumi;

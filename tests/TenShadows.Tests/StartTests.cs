@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TenShadows.Tests
 {
-    // Job 1 (load), the plugin's hooks, job 2 (Unlock Ten Shadows).
+    // Loading the mod, the plugin's hooks, and Unlock Ten Shadows.
     public class StartTests : Game
     {
         [Fact]
