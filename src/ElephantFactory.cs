@@ -45,7 +45,7 @@ namespace MyFirstMod
             {
                 return hit.point.y;
             }
-            return from.y - 40f;
+            return from.y - ElephantBehavior.MaxFall;
         }
     }
 

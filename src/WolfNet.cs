@@ -152,7 +152,7 @@ namespace MyFirstMod
         // the elephant appears in the sky above the caster and lands on the recorded ground height.
         public static void SummonElephant(Player owner, int id, Vector2 pos)
         {
-            Vector2 start = (Vector2)owner.transform.position + Vector2.up * 4f;
+            Vector2 start = (Vector2)owner.transform.position + Vector2.up * ElephantBehavior.StartAbove;
             float groundY = ElephantFactory.GroundYBelow(start);
             NetworkingManager.RPC(typeof(WolfNet), nameof(RPCA_SpawnElephant), owner.playerID, id, start.x, start.y, groundY);
         }
