@@ -632,6 +632,7 @@ namespace MyFirstMod
             Player fp; DummyTarget fd;
             if (currentTarget == null)
             {
+                if (Vector2.Distance(myPos, ownerPos) > Leash) return;
                 var found = FindTargetNearOwner(ownerPos, out fp, out fd);
                 if (found != null) SetTarget(found, fp, fd);
                 return;

@@ -23,13 +23,18 @@ namespace TenShadows.Tests
         public void ADogHuntsTheNearestEnemyAndBitesFor25UnderAnArrow()
         {
             var enemy = Spawn(1, 10f);
-            SummonDog();
+            var dog = SummonDog();
             Run(3f);
 
             Assert.True(enemy.data.health < 100f);
             Assert.Equal(0f, (100f - enemy.data.health) % 25f);
             var marker = Assert.Single(Object.FindObjectsOfType<HuntMarker>());
             Assert.True(marker.gameObject.activeSelf);
+
+            // past its leash, the dog lets the enemy by its owner go and comes back
+            dog.transform.position = new Vector3(-42f, dog.transform.position.y);
+            Run(0.02f);
+            Assert.False(marker.gameObject.activeSelf);
         }
 
         [Fact]
