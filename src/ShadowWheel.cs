@@ -58,7 +58,9 @@ namespace MyFirstMod
 
                 bool affordable = caster.CanAfford(item);
                 Color tint = affordable ? Color.white : new Color(0.45f, 0.45f, 0.5f, 0.6f);
-                Image icon = slot.gameObject.AddComponent<Image>();
+                Image icon = new GameObject("Icon", typeof(RectTransform)).AddComponent<Image>();
+                icon.transform.SetParent(slot, false);
+                ((RectTransform)icon.transform).sizeDelta = new Vector2(IconSize, IconSize);
                 icon.sprite = caster.IconOf(item);
                 icon.preserveAspect = true;
                 icon.raycastTarget = false;

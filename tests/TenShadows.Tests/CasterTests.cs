@@ -1,8 +1,11 @@
+using System.Collections.Generic;
 using System.Linq;
+using HarmonyLib;
 using InControl;
 using MyFirstMod;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace TenShadows.Tests
@@ -12,6 +15,11 @@ namespace TenShadows.Tests
     {
         private static string[] Texts() =>
             Object.FindObjectsOfType<TextMeshProUGUI>().Select(t => t.text).ToArray();
+
+        private static readonly AccessTools.FieldRef<Transform, List<Transform>> Children =
+            AccessTools.FieldRefAccess<Transform, List<Transform>>("children");
+
+        private static IEnumerable<Transform> DrawOrder(Transform t) => new[] { t }.Concat(Children(t).SelectMany(DrawOrder));
 
         [Fact]
         public void HoldingJOpensTheWheelAndReleasingSelectsTheHoveredShadow()
@@ -25,6 +33,11 @@ namespace TenShadows.Tests
             Assert.Contains(texts, t => t.Contains("<color=#ffe08a>SHIKIGAMI</color>"));
             Assert.Contains(texts, t => t.StartsWith("Divine Dogs\n") && t.Contains("20 CE") && t.Contains("0/2 out"));
             Assert.Contains(texts, t => t.StartsWith("Nue\n") && t.Contains("30 CE"));
+            // Unity draws a parent, then its children in order: the selected mark goes under its icon
+            var mark = Assert.Single(Named("Selected"));
+            var drawn = DrawOrder(mark.parent).ToList();
+            var icon = drawn.Single(t => t != mark && t.GetComponent<Image>() != null);
+            Assert.True(drawn.IndexOf(mark) < drawn.IndexOf(icon));
 
             Input.SetKey(KeyCode.K, true);
             Run(0.1f);
